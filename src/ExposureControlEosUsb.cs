@@ -413,7 +413,7 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
         {
             GetValueFromCamera();
             FormConfig form = new FormConfig(this);
-            form.Show();
+            form.ShowDialog();
             saveConfig();
         }
 
