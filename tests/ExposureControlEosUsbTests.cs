@@ -88,6 +88,20 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb.Tests
                 throw new Exception("In the dialog: " + failure.Message, failure);
         }
 
+        /// <summary>
+        /// One exposure, which the camera opens and closes by the commands given
+        /// </summary>
+        void Expose(string opening, string closing)
+        {
+            plugin.StartExposuring();
+            Assert.True(Camera.IsShutterOpen);
+            Assert.Equal(opening, Camera.Received.Last());
+
+            plugin.StopExposuring();
+            Assert.False(Camera.IsShutterOpen);
+            Assert.Equal(closing, Camera.Received.Last());
+        }
+
         static T Control<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).Single();
@@ -140,13 +154,7 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb.Tests
         {
             Start();
 
-            plugin.StartExposuring();
-            Assert.True(Camera.IsShutterOpen);
-            Assert.Equal("BulbStart", Camera.Received.Last());
-
-            plugin.StopExposuring();
-            Assert.False(Camera.IsShutterOpen);
-            Assert.Equal("BulbEnd", Camera.Received.Last());
+            Expose("BulbStart", "BulbEnd");
         }
 
         [Fact]
@@ -154,16 +162,8 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb.Tests
         {
             Start(noBulb: "1");
 
-            for (int exposure = 0; exposure < 2; exposure++)
-            {
-                plugin.StartExposuring();
-                Assert.True(Camera.IsShutterOpen);
-                Assert.Equal("PressShutterButton ShutterButton_Completely_NonAF", Camera.Received.Last());
-
-                plugin.StopExposuring();
-                Assert.False(Camera.IsShutterOpen);
-                Assert.Equal("PressShutterButton ShutterButton_OFF", Camera.Received.Last());
-            }
+            Expose("PressShutterButton ShutterButton_Completely_NonAF", "PressShutterButton ShutterButton_OFF");
+            Expose("PressShutterButton ShutterButton_Completely_NonAF", "PressShutterButton ShutterButton_OFF");
             Assert.Single(Camera.Received, line => line.StartsWith("BulbStart"));
         }
 
