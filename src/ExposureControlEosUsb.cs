@@ -295,7 +295,7 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
                             }
                             isSessionOpen = true;
                         }
-                        err = EDSDK.EdsSendStatusCommand(cameraPtr, EDSDK.CameraState_UILock, (int)0);
+                        err = EDSDK.EdsSendStatusCommand(cameraPtr, EDSDK.CameraState_UILock, 0);
                         Thread.Sleep(50);
                         if (!isBulbAnotherWay)
                         {
@@ -653,7 +653,7 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
                     if (isLoggingEnable)
                         pluginHost.Logging(Loglevel.Warn, "[ExposureControl EOS-USB] Camera Ptr is already exist.");
                 }
-                err = EDSDK.EdsSendStatusCommand(cameraPtr, EDSDK.CameraState_UILock, (int)0);
+                err = EDSDK.EdsSendStatusCommand(cameraPtr, EDSDK.CameraState_UILock, 0);
                 return true;
             }
             catch (CameraNotFoundException cnfEx)
@@ -714,7 +714,7 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
                 Int32[] tempList = propDesc.PropDesc;
                 for (Int32 index = 0; index < count; index++)
                 {
-                    isoList.Add((int)tempList[index]);
+                    isoList.Add(tempList[index]);
                 }
 
 
@@ -728,7 +728,7 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
 
                 for (Int32 index = 0; index < count; index++)
                 {
-                    tvList.Add((int)tempList[index]);
+                    tvList.Add(tempList[index]);
                 }
 
                 err = EDSDK.EdsGetPropertyDesc(cameraPtr, EDSDK.PropID_Av, out propDesc);
@@ -740,7 +740,7 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
                 tempList = propDesc.PropDesc;
                 for (Int32 index = 0; index < count; index++)
                 {
-                    avList.Add((int)tempList[index]);
+                    avList.Add(tempList[index]);
                 }
                 if (isLoggingEnable)
                     pluginHost.Logging(Loglevel.Info, "iAG ExposureControl Plugin for EOS-USB " + VERSION_STRING + " is initialized to use " + cameraName + ".");
