@@ -27,9 +27,9 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
         List<Int32> tvList = new List<Int32>();
         List<Int32> avList = new List<Int32>();
 
-        Dictionary<Int32, String> masterIsoDirectory = new Dictionary<Int32, String>();
-        Dictionary<Int32, String> masterTvDirectory = new Dictionary<Int32, String>();
-        Dictionary<Int32, String> masterAvDirectory = new Dictionary<Int32, String>();
+        Dictionary<Int32, String> masterIsoDictionary = new Dictionary<Int32, String>();
+        Dictionary<Int32, String> masterTvDictionary = new Dictionary<Int32, String>();
+        Dictionary<Int32, String> masterAvDictionary = new Dictionary<Int32, String>();
 
         String cameraName = "";
 
@@ -92,22 +92,22 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
             set { tvList = value; }
         }
 
-        public Dictionary<int, string> MasterIsoDirectory
+        public Dictionary<int, string> MasterIsoDictionary
         {
-            get { return masterIsoDirectory; }
-            set { masterIsoDirectory = value; }
+            get { return masterIsoDictionary; }
+            set { masterIsoDictionary = value; }
         }
 
-        public Dictionary<int, string> MasterAvDirectory
+        public Dictionary<int, string> MasterAvDictionary
         {
-            get { return masterAvDirectory; }
-            set { masterAvDirectory = value; }
+            get { return masterAvDictionary; }
+            set { masterAvDictionary = value; }
         }
 
-        public Dictionary<int, string> MasterTvDirectory
+        public Dictionary<int, string> MasterTvDictionary
         {
-            get { return masterTvDirectory; }
-            set { masterTvDirectory = value; }
+            get { return masterTvDictionary; }
+            set { masterTvDictionary = value; }
         }
 
         public bool IsWarnIfNotBulb
@@ -701,7 +701,7 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
                     throw new EdSdkException("EDSDK Err in getting camera name: 0x" + err.ToString("X"));
                 }
 
-                setMasterIsoDictonary();
+                setMasterIsoDictionary();
                 this.setMasterTvDictionary();
                 this.setMasterApertureDictionary();
 
@@ -776,9 +776,9 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
             }
             isConnect = false;
             canUse = false;
-            masterAvDirectory.Clear();
-            masterIsoDirectory.Clear();
-            masterTvDirectory.Clear();
+            masterAvDictionary.Clear();
+            masterIsoDictionary.Clear();
+            masterTvDictionary.Clear();
             avList.Clear();
             tvList.Clear();
             isoList.Clear();
@@ -834,173 +834,173 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
         }
 
         #region Dictionary
-        private void setMasterIsoDictonary()
+        private void setMasterIsoDictionary()
         {
-            masterIsoDirectory.Clear();
-            masterIsoDirectory.Add(0x00000000, "AUTO");
-            masterIsoDirectory.Add(0x00000028, "ISO 6");
-            masterIsoDirectory.Add(0x00000030, "ISO 12");
-            masterIsoDirectory.Add(0x00000038, "ISO 25");
-            masterIsoDirectory.Add(0x00000040, "ISO 50");
-            masterIsoDirectory.Add(0x00000048, "ISO 100");
-            masterIsoDirectory.Add(0x0000004b, "ISO 125");
-            masterIsoDirectory.Add(0x0000004d, "ISO 160");
-            masterIsoDirectory.Add(0x00000050, "ISO 200");
-            masterIsoDirectory.Add(0x00000053, "ISO 250");
-            masterIsoDirectory.Add(0x00000055, "ISO 320");
-            masterIsoDirectory.Add(0x00000058, "ISO 400");
-            masterIsoDirectory.Add(0x0000005b, "ISO 500");
-            masterIsoDirectory.Add(0x0000005d, "ISO 640");
-            masterIsoDirectory.Add(0x00000060, "ISO 800");
-            masterIsoDirectory.Add(0x00000063, "ISO 1000");
-            masterIsoDirectory.Add(0x00000065, "ISO 1250");
-            masterIsoDirectory.Add(0x00000068, "ISO 1600");
-            masterIsoDirectory.Add(0x00000070, "ISO 3200");
-            masterIsoDirectory.Add(0x00000078, "ISO 6400");
-            masterIsoDirectory.Add(0x00000080, "ISO 12800");
-            masterIsoDirectory.Add(0x00000088, "ISO 25600");
-            masterIsoDirectory.Add(0x00000090, "ISO 51200");
-            masterIsoDirectory.Add(0x00000098, "ISO 102400");
-            masterIsoDirectory.Add(-1, "ISO NotValid");
+            masterIsoDictionary.Clear();
+            masterIsoDictionary.Add(0x00000000, "AUTO");
+            masterIsoDictionary.Add(0x00000028, "ISO 6");
+            masterIsoDictionary.Add(0x00000030, "ISO 12");
+            masterIsoDictionary.Add(0x00000038, "ISO 25");
+            masterIsoDictionary.Add(0x00000040, "ISO 50");
+            masterIsoDictionary.Add(0x00000048, "ISO 100");
+            masterIsoDictionary.Add(0x0000004b, "ISO 125");
+            masterIsoDictionary.Add(0x0000004d, "ISO 160");
+            masterIsoDictionary.Add(0x00000050, "ISO 200");
+            masterIsoDictionary.Add(0x00000053, "ISO 250");
+            masterIsoDictionary.Add(0x00000055, "ISO 320");
+            masterIsoDictionary.Add(0x00000058, "ISO 400");
+            masterIsoDictionary.Add(0x0000005b, "ISO 500");
+            masterIsoDictionary.Add(0x0000005d, "ISO 640");
+            masterIsoDictionary.Add(0x00000060, "ISO 800");
+            masterIsoDictionary.Add(0x00000063, "ISO 1000");
+            masterIsoDictionary.Add(0x00000065, "ISO 1250");
+            masterIsoDictionary.Add(0x00000068, "ISO 1600");
+            masterIsoDictionary.Add(0x00000070, "ISO 3200");
+            masterIsoDictionary.Add(0x00000078, "ISO 6400");
+            masterIsoDictionary.Add(0x00000080, "ISO 12800");
+            masterIsoDictionary.Add(0x00000088, "ISO 25600");
+            masterIsoDictionary.Add(0x00000090, "ISO 51200");
+            masterIsoDictionary.Add(0x00000098, "ISO 102400");
+            masterIsoDictionary.Add(-1, "ISO NotValid");
         }
 
         private void setMasterTvDictionary()
         {
-            masterTvDirectory.Clear();
-            masterTvDirectory.Add(0x0000000c, "Bulb");
-            masterTvDirectory.Add(0x00000010, "30s");
-            masterTvDirectory.Add(0x00000013, "25s");
-            masterTvDirectory.Add(0x00000014, "20s");
-            masterTvDirectory.Add(0x00000015, "20s");
-            masterTvDirectory.Add(0x00000018, "15s");
-            masterTvDirectory.Add(0x0000001b, "13s");
-            masterTvDirectory.Add(0x0000001c, "10s");
-            masterTvDirectory.Add(0x0000001d, "10s");
-            masterTvDirectory.Add(0x00000020, "8s");
-            masterTvDirectory.Add(0x00000023, "6s");
-            masterTvDirectory.Add(0x00000024, "6s");
-            masterTvDirectory.Add(0x00000025, "5s");
-            masterTvDirectory.Add(0x00000028, "4s");
-            masterTvDirectory.Add(0x0000002b, "3.2s");
-            masterTvDirectory.Add(0x0000002c, "3s");
-            masterTvDirectory.Add(0x0000002d, "2.5s");
-            masterTvDirectory.Add(0x00000030, "2s");
-            masterTvDirectory.Add(0x00000033, "1.6s");
-            masterTvDirectory.Add(0x00000034, "1.5s");
-            masterTvDirectory.Add(0x00000035, "1.3s");
-            masterTvDirectory.Add(0x00000038, "1s");
-            masterTvDirectory.Add(0x0000003b, "0.8s");
-            masterTvDirectory.Add(0x0000003c, "0.7s");
-            masterTvDirectory.Add(0x0000003d, "0.6s");
-            masterTvDirectory.Add(0x00000040, "0.5s");
-            masterTvDirectory.Add(0x00000043, "0.4s");
-            masterTvDirectory.Add(0x00000044, "0.3s");
-            masterTvDirectory.Add(0x00000045, "0.3s");
-            masterTvDirectory.Add(0x00000048, "1/4s");
-            masterTvDirectory.Add(0x0000004b, "1/5s");
-            masterTvDirectory.Add(0x0000004c, "1/6s");
-            masterTvDirectory.Add(0x0000004d, "1/6s");
-            masterTvDirectory.Add(0x00000050, "1/8s");
-            masterTvDirectory.Add(0x00000053, "1/10s");
-            masterTvDirectory.Add(0x00000054, "1/10s");
-            masterTvDirectory.Add(0x00000055, "1/13s");
-            masterTvDirectory.Add(0x00000058, "1/15s");
-            masterTvDirectory.Add(0x0000005b, "1/20s");
-            masterTvDirectory.Add(0x0000005c, "1/20s");
-            masterTvDirectory.Add(0x0000005d, "1/25s");
-            masterTvDirectory.Add(0x00000060, "1/30s");
-            masterTvDirectory.Add(0x00000063, "1/40s");
-            masterTvDirectory.Add(0x00000064, "1/45s");
-            masterTvDirectory.Add(0x00000065, "1/50s");
-            masterTvDirectory.Add(0x00000068, "1/60s");
-            masterTvDirectory.Add(0x0000006b, "1/80s");
-            masterTvDirectory.Add(0x0000006c, "1/90s");
-            masterTvDirectory.Add(0x0000006d, "1/100s");
-            masterTvDirectory.Add(0x00000070, "1/125s");
-            masterTvDirectory.Add(0x00000073, "1/160s");
-            masterTvDirectory.Add(0x00000074, "1/180s");
-            masterTvDirectory.Add(0x00000075, "1/200s");
-            masterTvDirectory.Add(0x00000078, "1/250s");
-            masterTvDirectory.Add(0x0000007b, "1/320s");
-            masterTvDirectory.Add(0x0000007c, "1/350s");
-            masterTvDirectory.Add(0x0000007d, "1/400s");
-            masterTvDirectory.Add(0x00000080, "1/500s");
-            masterTvDirectory.Add(0x00000083, "1/640s");
-            masterTvDirectory.Add(0x00000084, "1/750s");
-            masterTvDirectory.Add(0x00000085, "1/800s");
-            masterTvDirectory.Add(0x00000088, "1/1000s");
-            masterTvDirectory.Add(0x0000008b, "1/1250s");
-            masterTvDirectory.Add(0x0000008c, "1/1500s");
-            masterTvDirectory.Add(0x0000008d, "1/1600s");
-            masterTvDirectory.Add(0x00000090, "1/2000s");
-            masterTvDirectory.Add(0x00000093, "1/2500s");
-            masterTvDirectory.Add(0x00000094, "1/3000s");
-            masterTvDirectory.Add(0x00000095, "1/3200s");
-            masterTvDirectory.Add(0x00000098, "1/4000s");
-            masterTvDirectory.Add(0x0000009b, "1/5000s");
-            masterTvDirectory.Add(0x0000009c, "1/6000s");
-            masterTvDirectory.Add(0x0000009d, "1/6400s");
-            masterTvDirectory.Add(0x000000a0, "1/8000s");
-            masterTvDirectory.Add(-1, "NotValid");
+            masterTvDictionary.Clear();
+            masterTvDictionary.Add(0x0000000c, "Bulb");
+            masterTvDictionary.Add(0x00000010, "30s");
+            masterTvDictionary.Add(0x00000013, "25s");
+            masterTvDictionary.Add(0x00000014, "20s");
+            masterTvDictionary.Add(0x00000015, "20s");
+            masterTvDictionary.Add(0x00000018, "15s");
+            masterTvDictionary.Add(0x0000001b, "13s");
+            masterTvDictionary.Add(0x0000001c, "10s");
+            masterTvDictionary.Add(0x0000001d, "10s");
+            masterTvDictionary.Add(0x00000020, "8s");
+            masterTvDictionary.Add(0x00000023, "6s");
+            masterTvDictionary.Add(0x00000024, "6s");
+            masterTvDictionary.Add(0x00000025, "5s");
+            masterTvDictionary.Add(0x00000028, "4s");
+            masterTvDictionary.Add(0x0000002b, "3.2s");
+            masterTvDictionary.Add(0x0000002c, "3s");
+            masterTvDictionary.Add(0x0000002d, "2.5s");
+            masterTvDictionary.Add(0x00000030, "2s");
+            masterTvDictionary.Add(0x00000033, "1.6s");
+            masterTvDictionary.Add(0x00000034, "1.5s");
+            masterTvDictionary.Add(0x00000035, "1.3s");
+            masterTvDictionary.Add(0x00000038, "1s");
+            masterTvDictionary.Add(0x0000003b, "0.8s");
+            masterTvDictionary.Add(0x0000003c, "0.7s");
+            masterTvDictionary.Add(0x0000003d, "0.6s");
+            masterTvDictionary.Add(0x00000040, "0.5s");
+            masterTvDictionary.Add(0x00000043, "0.4s");
+            masterTvDictionary.Add(0x00000044, "0.3s");
+            masterTvDictionary.Add(0x00000045, "0.3s");
+            masterTvDictionary.Add(0x00000048, "1/4s");
+            masterTvDictionary.Add(0x0000004b, "1/5s");
+            masterTvDictionary.Add(0x0000004c, "1/6s");
+            masterTvDictionary.Add(0x0000004d, "1/6s");
+            masterTvDictionary.Add(0x00000050, "1/8s");
+            masterTvDictionary.Add(0x00000053, "1/10s");
+            masterTvDictionary.Add(0x00000054, "1/10s");
+            masterTvDictionary.Add(0x00000055, "1/13s");
+            masterTvDictionary.Add(0x00000058, "1/15s");
+            masterTvDictionary.Add(0x0000005b, "1/20s");
+            masterTvDictionary.Add(0x0000005c, "1/20s");
+            masterTvDictionary.Add(0x0000005d, "1/25s");
+            masterTvDictionary.Add(0x00000060, "1/30s");
+            masterTvDictionary.Add(0x00000063, "1/40s");
+            masterTvDictionary.Add(0x00000064, "1/45s");
+            masterTvDictionary.Add(0x00000065, "1/50s");
+            masterTvDictionary.Add(0x00000068, "1/60s");
+            masterTvDictionary.Add(0x0000006b, "1/80s");
+            masterTvDictionary.Add(0x0000006c, "1/90s");
+            masterTvDictionary.Add(0x0000006d, "1/100s");
+            masterTvDictionary.Add(0x00000070, "1/125s");
+            masterTvDictionary.Add(0x00000073, "1/160s");
+            masterTvDictionary.Add(0x00000074, "1/180s");
+            masterTvDictionary.Add(0x00000075, "1/200s");
+            masterTvDictionary.Add(0x00000078, "1/250s");
+            masterTvDictionary.Add(0x0000007b, "1/320s");
+            masterTvDictionary.Add(0x0000007c, "1/350s");
+            masterTvDictionary.Add(0x0000007d, "1/400s");
+            masterTvDictionary.Add(0x00000080, "1/500s");
+            masterTvDictionary.Add(0x00000083, "1/640s");
+            masterTvDictionary.Add(0x00000084, "1/750s");
+            masterTvDictionary.Add(0x00000085, "1/800s");
+            masterTvDictionary.Add(0x00000088, "1/1000s");
+            masterTvDictionary.Add(0x0000008b, "1/1250s");
+            masterTvDictionary.Add(0x0000008c, "1/1500s");
+            masterTvDictionary.Add(0x0000008d, "1/1600s");
+            masterTvDictionary.Add(0x00000090, "1/2000s");
+            masterTvDictionary.Add(0x00000093, "1/2500s");
+            masterTvDictionary.Add(0x00000094, "1/3000s");
+            masterTvDictionary.Add(0x00000095, "1/3200s");
+            masterTvDictionary.Add(0x00000098, "1/4000s");
+            masterTvDictionary.Add(0x0000009b, "1/5000s");
+            masterTvDictionary.Add(0x0000009c, "1/6000s");
+            masterTvDictionary.Add(0x0000009d, "1/6400s");
+            masterTvDictionary.Add(0x000000a0, "1/8000s");
+            masterTvDictionary.Add(-1, "NotValid");
         }
 
         private void setMasterApertureDictionary()
         {
-            masterAvDirectory.Clear();
-            masterAvDirectory.Add(0x00000008, "1");
-            masterAvDirectory.Add(0x0000000b, "1.1");
-            masterAvDirectory.Add(0x0000000c, "1.2");
-            masterAvDirectory.Add(0x0000000d, "1.2");
-            masterAvDirectory.Add(0x00000010, "1.4");
-            masterAvDirectory.Add(0x00000013, "1.6");
-            masterAvDirectory.Add(0x00000014, "1.8");
-            masterAvDirectory.Add(0x00000015, "1.8");
-            masterAvDirectory.Add(0x00000018, "2");
-            masterAvDirectory.Add(0x0000001b, "2.2");
-            masterAvDirectory.Add(0x0000001c, "2.5");
-            masterAvDirectory.Add(0x0000001d, "2.5");
-            masterAvDirectory.Add(0x00000020, "2.8");
-            masterAvDirectory.Add(0x00000023, "3.2");
-            masterAvDirectory.Add(0x00000024, "3.5");
-            masterAvDirectory.Add(0x00000025, "3.5");
-            masterAvDirectory.Add(0x00000028, "4");
-            masterAvDirectory.Add(0x0000002b, "4.5");
-            masterAvDirectory.Add(0x0000002c, "4.5");
-            masterAvDirectory.Add(0x0000002d, "5.0");
-            masterAvDirectory.Add(0x00000030, "5.6");
-            masterAvDirectory.Add(0x00000033, "6.3");
-            masterAvDirectory.Add(0x00000034, "6.7");
-            masterAvDirectory.Add(0x00000035, "7.1");
-            masterAvDirectory.Add(0x00000038, "8");
-            masterAvDirectory.Add(0x0000003b, "9");
-            masterAvDirectory.Add(0x0000003c, "9.5");
-            masterAvDirectory.Add(0x0000003d, "10");
-            masterAvDirectory.Add(0x00000040, "11");
-            masterAvDirectory.Add(0x00000043, "13");
-            masterAvDirectory.Add(0x00000044, "13");
-            masterAvDirectory.Add(0x00000045, "14");
-            masterAvDirectory.Add(0x00000048, "16");
-            masterAvDirectory.Add(0x0000004b, "18");
-            masterAvDirectory.Add(0x0000004c, "19");
-            masterAvDirectory.Add(0x0000004d, "20");
-            masterAvDirectory.Add(0x00000050, "22");
-            masterAvDirectory.Add(0x00000053, "25");
-            masterAvDirectory.Add(0x00000054, "27");
-            masterAvDirectory.Add(0x00000055, "29");
-            masterAvDirectory.Add(0x00000058, "32");
-            masterAvDirectory.Add(0x0000005b, "36");
-            masterAvDirectory.Add(0x0000005c, "38");
-            masterAvDirectory.Add(0x0000005d, "40");
-            masterAvDirectory.Add(0x00000060, "45");
-            masterAvDirectory.Add(0x00000063, "51");
-            masterAvDirectory.Add(0x00000064, "54");
-            masterAvDirectory.Add(0x00000065, "57");
-            masterAvDirectory.Add(0x00000068, "64");
-            masterAvDirectory.Add(0x0000006b, "72");
-            masterAvDirectory.Add(0x0000006c, "76");
-            masterAvDirectory.Add(0x0000006d, "80");
-            masterAvDirectory.Add(0x00000070, "91");
-            masterAvDirectory.Add(-1, "NotValid");
+            masterAvDictionary.Clear();
+            masterAvDictionary.Add(0x00000008, "1");
+            masterAvDictionary.Add(0x0000000b, "1.1");
+            masterAvDictionary.Add(0x0000000c, "1.2");
+            masterAvDictionary.Add(0x0000000d, "1.2");
+            masterAvDictionary.Add(0x00000010, "1.4");
+            masterAvDictionary.Add(0x00000013, "1.6");
+            masterAvDictionary.Add(0x00000014, "1.8");
+            masterAvDictionary.Add(0x00000015, "1.8");
+            masterAvDictionary.Add(0x00000018, "2");
+            masterAvDictionary.Add(0x0000001b, "2.2");
+            masterAvDictionary.Add(0x0000001c, "2.5");
+            masterAvDictionary.Add(0x0000001d, "2.5");
+            masterAvDictionary.Add(0x00000020, "2.8");
+            masterAvDictionary.Add(0x00000023, "3.2");
+            masterAvDictionary.Add(0x00000024, "3.5");
+            masterAvDictionary.Add(0x00000025, "3.5");
+            masterAvDictionary.Add(0x00000028, "4");
+            masterAvDictionary.Add(0x0000002b, "4.5");
+            masterAvDictionary.Add(0x0000002c, "4.5");
+            masterAvDictionary.Add(0x0000002d, "5.0");
+            masterAvDictionary.Add(0x00000030, "5.6");
+            masterAvDictionary.Add(0x00000033, "6.3");
+            masterAvDictionary.Add(0x00000034, "6.7");
+            masterAvDictionary.Add(0x00000035, "7.1");
+            masterAvDictionary.Add(0x00000038, "8");
+            masterAvDictionary.Add(0x0000003b, "9");
+            masterAvDictionary.Add(0x0000003c, "9.5");
+            masterAvDictionary.Add(0x0000003d, "10");
+            masterAvDictionary.Add(0x00000040, "11");
+            masterAvDictionary.Add(0x00000043, "13");
+            masterAvDictionary.Add(0x00000044, "13");
+            masterAvDictionary.Add(0x00000045, "14");
+            masterAvDictionary.Add(0x00000048, "16");
+            masterAvDictionary.Add(0x0000004b, "18");
+            masterAvDictionary.Add(0x0000004c, "19");
+            masterAvDictionary.Add(0x0000004d, "20");
+            masterAvDictionary.Add(0x00000050, "22");
+            masterAvDictionary.Add(0x00000053, "25");
+            masterAvDictionary.Add(0x00000054, "27");
+            masterAvDictionary.Add(0x00000055, "29");
+            masterAvDictionary.Add(0x00000058, "32");
+            masterAvDictionary.Add(0x0000005b, "36");
+            masterAvDictionary.Add(0x0000005c, "38");
+            masterAvDictionary.Add(0x0000005d, "40");
+            masterAvDictionary.Add(0x00000060, "45");
+            masterAvDictionary.Add(0x00000063, "51");
+            masterAvDictionary.Add(0x00000064, "54");
+            masterAvDictionary.Add(0x00000065, "57");
+            masterAvDictionary.Add(0x00000068, "64");
+            masterAvDictionary.Add(0x0000006b, "72");
+            masterAvDictionary.Add(0x0000006c, "76");
+            masterAvDictionary.Add(0x0000006d, "80");
+            masterAvDictionary.Add(0x00000070, "91");
+            masterAvDictionary.Add(-1, "NotValid");
         }
 
         #endregion

@@ -13,9 +13,9 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
             InitializeComponent();
             this.plugin = plugin;
             labelCameraName.Text = plugin.CameraName;
-            setItems(comboBoxIso, plugin.IsoList, plugin.MasterIsoDirectory, plugin.CurrentIso);
-            setItems(comboBoxTv, plugin.TvList, plugin.MasterTvDirectory, plugin.CurrentTv);
-            setItems(comboBoxAv, plugin.AvList, plugin.MasterAvDirectory, plugin.CurrentAv);
+            setItems(comboBoxIso, plugin.IsoList, plugin.MasterIsoDictionary, plugin.CurrentIso);
+            setItems(comboBoxTv, plugin.TvList, plugin.MasterTvDictionary, plugin.CurrentTv);
+            setItems(comboBoxAv, plugin.AvList, plugin.MasterAvDictionary, plugin.CurrentAv);
             checkBoxMirrorLockUp.Checked = plugin.IsMirrorLockUpOn;
             checkBoxWarnIfNotBulb.Checked = plugin.IsWarnIfNotBulb;
         }

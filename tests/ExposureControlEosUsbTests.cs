@@ -201,9 +201,9 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb.Tests
                 ComboBox tv = Control<ComboBox>(form, "comboBoxTv");
                 ComboBox av = Control<ComboBox>(form, "comboBoxAv");
                 Assert.False(Camera.IsUILocked);
-                Assert.Equal(Camera.Supported[EDSDK.PropID_ISOSpeed].Select(code => eos.MasterIsoDirectory[code]), iso.Items.Cast<string>());
-                Assert.Equal(Camera.Supported[EDSDK.PropID_Tv].Select(code => eos.MasterTvDirectory[code]), tv.Items.Cast<string>());
-                Assert.Equal(Camera.Supported[EDSDK.PropID_Av].Select(code => eos.MasterAvDirectory[code]), av.Items.Cast<string>());
+                Assert.Equal(Camera.Supported[EDSDK.PropID_ISOSpeed].Select(code => eos.MasterIsoDictionary[code]), iso.Items.Cast<string>());
+                Assert.Equal(Camera.Supported[EDSDK.PropID_Tv].Select(code => eos.MasterTvDictionary[code]), tv.Items.Cast<string>());
+                Assert.Equal(Camera.Supported[EDSDK.PropID_Av].Select(code => eos.MasterAvDictionary[code]), av.Items.Cast<string>());
                 Assert.Equal("ISO 100", iso.SelectedItem);
                 Assert.Equal("1/60s", tv.SelectedItem);
                 Assert.Equal("5.6", av.SelectedItem);
