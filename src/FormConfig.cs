@@ -21,13 +21,13 @@ namespace com.bridenia.iAG.IO.ExposureControlEosUsb
         }
 
         /// <summary>
-        /// List the codes by their names in the master directory and select the current one
+        /// List the codes by their names in the master dictionary and select the current one
         /// </summary>
-        private void setItems(ComboBox comboBox, List<Int32> list, Dictionary<Int32, String> directory, Int32 current)
+        private void setItems(ComboBox comboBox, List<Int32> list, Dictionary<Int32, String> dictionary, Int32 current)
         {
             foreach (Int32 code in list)
             {
-                comboBox.Items.Add(directory.ContainsKey(code) ? directory[code] : directory[-1]);
+                comboBox.Items.Add(dictionary.ContainsKey(code) ? dictionary[code] : dictionary[-1]);
             }
             comboBox.SelectedIndex = list.IndexOf(current);
         }
